@@ -39,7 +39,7 @@ public partial class App : Application
             MainWindow.Show();
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException
-                                    or JsonException or ArgumentException)
+                                    or InvalidDataException or JsonException or ArgumentException)
         {
             MessageBox.Show(
                 "Cannot start the client:\n" + ex.Message + "\n\nFix appsettings.json and restart.",
