@@ -12,4 +12,4 @@ ip addr add 198.51.100.1/24 dev pbr0
 ip addr add 198.51.100.2/24 dev pbr0
 ip link set pbr0 up
 ip link set pbr1 up
-dotnet test --no-build tests/PbrCore.Tests'
+dotnet test --no-build tests/Pbr.Core.Tests'
